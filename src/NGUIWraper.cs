@@ -1,0 +1,9 @@
+using SLua;
+
+/// <summary>
+/// The GameObject of an NGUI widget, handed to Lua.
+/// </summary>
+[CustomLuaClass]
+public class NGUIWraper : GameObjectWraper
+{
+}
