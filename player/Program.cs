@@ -17,7 +17,7 @@ class Program
         if (args.Contains("--offline")) Application.internetReachability = NetworkReachability.NotReachable;
 
         Host.Boot(typeof(GameMain).Assembly);
-        Task<string> next = Console.In.ReadLineAsync();
+        Task<string> next = Task.Run(Console.ReadLine);
         Action release = null;
         while (true)
         {
@@ -27,7 +27,7 @@ class Program
             {
                 string line = next.Result ?? "quit";
                 string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Append("").ToArray();
-                next = Console.In.ReadLineAsync();
+                next = Task.Run(Console.ReadLine);
                 try
                 {
                     switch (w[0])

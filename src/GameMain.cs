@@ -560,6 +560,11 @@ public class GameMain : MonoBehaviour {
         }
     }
 
+    public static void LoadResourceEx(string url, WWWLoadCallBack cb)
+    {
+        inst.StartCoroutine(WWWLoader(url, cb));
+    }
+
     static IEnumerator WWWLoader(string url, WWWLoadCallBack cb)
     {
         TDDebug.Log("URL is:" + url);

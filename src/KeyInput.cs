@@ -4,22 +4,19 @@ using SLua;
 [CustomLuaClass]
 public class KeyInput :MonoBehaviour{
 
-    /// <summary>
-    /// These three key queries always return false, whatever key is passed.
-    /// </summary>
     public static bool GetKeyDown(int key)
     {
-        return false;
+        return Input.GetKeyDown((KeyCode)key);
     }
 
     public static bool GetKeyUp(int key)
     {
-        return false;
+        return Input.GetKeyUp((KeyCode)key);
     }
 
     public static bool GetKey(int key)
     {
-        return false;
+        return Input.GetKey((KeyCode)key);
     }
 
     /// <summary>

@@ -124,4 +124,33 @@ public class GameTests : IDisposable
         Host.Frame();
         Assert.Equal("27;", Out);
     }
+
+    [Fact]
+    public void LoadResourceFromWritePathElseStreamingAssets()
+    {
+        Directory.CreateDirectory(Application.streamingAssetsPath);
+        File.WriteAllText(Path.Combine(dir, "a.txt"), "written");
+        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "a.txt"), "shipped");
+        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "b.txt"), "shipped");
+        Start("for _, f in ipairs({'a.txt', 'b.txt', 'c.txt'}) do GameMain.LoadResourceEx(f, function(url, www) out(url, www.text) end) end");
+        Until(() => log.ToString().Contains("LoadResourceEx failed") && Out.Split(';').Length == 5);
+        Assert.Contains("a.txt;written;", Out);
+        Assert.Contains("b.txt;shipped;", Out);
+        Assert.DoesNotContain("c.txt", Out);
+    }
+
+    [Fact]
+    public void KeyQueriesForLua()
+    {
+        Start("GameMain.OnUpdate = function() out(KeyInput.GetKeyDown(27), KeyInput.GetKey(27), KeyInput.GetKeyUp(27)) end");
+        Thread.Sleep(40);
+        Input.SetKey(KeyCode.Escape, true);
+        Host.Frame();
+        Thread.Sleep(40);
+        Input.SetKey(KeyCode.Escape, false);
+        Host.Frame();
+        Assert.Equal("true;true;false;false;false;true;", Out);
+        Input.SetTouch(TouchPhase.Began, 3, 4);
+        Assert.Equal(new float[] { 3, 4, 0 }, KeyInput.InputPos());
+    }
 }
