@@ -7,16 +7,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using UnityEngine.Video;
 
 namespace UnityEngine;
 
-public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32 }
-public enum TouchPhase { Began, Moved, Stationary, Ended }
+public enum KeyCode { None = 0, Escape = 27 }
+public enum TouchPhase { Began, Moved, Ended }
 public enum LocationServiceStatus { Stopped, Running }
-public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 public enum FullScreenMovieControlMode { CancelOnInput }
 public enum FullScreenMovieScalingMode { Fill }
 public enum RenderTextureFormat { ARGB32 }
@@ -270,7 +269,6 @@ public class WWW : CustomYieldInstruction, IDisposable
 {
     Task task;
     public string error, text;
-    public byte[] bytes;
 
     public WWW(string url, WWWForm form = null)
     {
@@ -280,16 +278,15 @@ public class WWW : CustomYieldInstruction, IDisposable
             {
                 if (url.StartsWith("file://"))
                 {
-                    bytes = File.ReadAllBytes(url.Substring(7));
+                    text = File.ReadAllText(url.Substring(7));
                 }
                 else
                 {
                     using HttpClient client = new HttpClient();
                     HttpResponseMessage response = await (form == null ? client.GetAsync(url) : client.PostAsync(url, new FormUrlEncodedContent(form.fields)));
-                    bytes = await response.Content.ReadAsByteArrayAsync();
+                    text = await response.Content.ReadAsStringAsync();
                     if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
-                text = Encoding.UTF8.GetString(bytes);
             }
             catch (Exception e)
             {

@@ -78,7 +78,6 @@ public class Component : Object
 {
     public GameObject gameObject;
     public Transform transform => gameObject.transform;
-    public T GetComponent<T>() => gameObject.GetComponent<T>();
 }
 
 public class Transform : Component
@@ -179,7 +178,6 @@ public static class Host
     public static void Frame()
     {
         frame++;
-        float now = Time.realtimeSinceStartup;
         foreach (AsyncOperation op in operations.ToArray())
         {
             operations.Remove(op);
@@ -198,13 +196,13 @@ public static class Host
             if (r.frame == frame || (wait as AsyncOperation)?.isDone == false || (wait as CustomYieldInstruction)?.keepWaiting == true) continue;
             if (!r.owner || !Step(r.routine)) routines.Remove(r);
         }
-        foreach (var i in invokes.Where(i => i.time <= now).ToArray())
+        foreach (var i in invokes.Where(i => i.time <= Time.realtimeSinceStartup).ToArray())
         {
             invokes.Remove(i);
             if (i.owner) i.owner.Send(i.method);
         }
         foreach (MonoBehaviour b in Live()) if (b) b.Send("OnGUI");
-        foreach (var d in destroys.Where(d => d.time <= now).ToArray())
+        foreach (var d in destroys.Where(d => d.time <= Time.realtimeSinceStartup).ToArray())
         {
             destroys.Remove(d);
             d.obj.Kill();
