@@ -102,7 +102,7 @@ public class Behaviour : Component
 
 public class MonoBehaviour : Behaviour
 {
-    internal bool started;
+    internal bool hasStarted;
 
     internal void Send(string message, params object[] args)
     {
@@ -184,9 +184,9 @@ public static class Host
             op.complete?.Invoke();
             op.isDone = true;
         }
-        foreach (MonoBehaviour b in Live().Where(b => !b.started))
+        foreach (MonoBehaviour b in Live().Where(b => !b.hasStarted))
         {
-            b.started = true;
+            b.hasStarted = true;
             if (b) b.Send("Start");
         }
         foreach (MonoBehaviour b in Live()) if (b) b.Send("Update");
