@@ -484,7 +484,7 @@ public class GameMain : MonoBehaviour {
                 if (Input.GetTouch(Input.touchCount - 1).phase == TouchPhase.Began)
                 {
                     MouseState = 1;
-                    MousePos = Input.GetTouch(0).position;
+                    MousePos = Input.GetTouch(Input.touchCount - 1).position;
                 }
             }
             if (MouseState == 1 && Input.touchCount > 0)
