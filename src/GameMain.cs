@@ -80,12 +80,12 @@ public class GameMain : MonoBehaviour {
     public static bool enable_limit_fps = true;
 
     //-----------------------------------------------
-    static ClickEffect click_effct = null;
+    static ClickEffect click_effect = null;
 
     private VideoPlayer vplayer;
     private GameObject videoCamera;
     private RenderTexture VideoRt;
-    private bool isz = false;
+    private bool isStarted = false;
     float UpdateTime = 0;
 
 
@@ -115,14 +115,14 @@ public class GameMain : MonoBehaviour {
         if (IsUnloadUnused)
         {
             IsUnloadUnused = false;
-            StartCoroutine(ansyUnusedAssets());
+            StartCoroutine(asyncUnloadUnusedAssets());
         }
     }
 
     //-----------------------------------------------
     bool IsUnloadUnused = true;
 
-    IEnumerator ansyUnusedAssets()
+    IEnumerator asyncUnloadUnusedAssets()
     {
         AsyncOperation async = Resources.UnloadUnusedAssets();
         yield return async;
@@ -140,7 +140,7 @@ public class GameMain : MonoBehaviour {
         Destroy(objNotice);
     }
 
-    static void main_loginc()
+    static void main_logic()
     {
         // The null check keeps a single GameMain, and DontDestroyOnLoad keeps it alive through the
         // switch to LoginScene.
@@ -149,7 +149,7 @@ public class GameMain : MonoBehaviour {
             main_go = new GameObject("_gameMain");
             inst = main_go.AddComponent<GameMain>();
 
-            click_effct = main_go.AddComponent<ClickEffect>();
+            click_effect = main_go.AddComponent<ClickEffect>();
             gamegps = main_go.AddComponent<GameGps>();
 
             DontDestroyOnLoad(main_go);
@@ -176,7 +176,7 @@ public class GameMain : MonoBehaviour {
         }
         else
         {
-            main_loginc();
+            main_logic();
         }
     }
 
@@ -225,7 +225,7 @@ public class GameMain : MonoBehaviour {
         videoCamera = GameObject.Find("VideoCamera");
         if (videoCamera == null)
         {
-            videoCamera = Instantiate(Resources.Load("VideoCamera") as GameObject) as GameObject;
+            videoCamera = Instantiate(Resources.Load("VideoCamera") as GameObject);
         }
 
         // The clip and settings are set only when the component is added here; a VideoPlayer
@@ -295,7 +295,7 @@ public class GameMain : MonoBehaviour {
     {
         // Blocks a second start. The intro check runs at once if LoginScene is already active,
         // otherwise after that scene loads.
-        if (isz) return;
+        if (isStarted) return;
         if (SceneManager.GetActiveScene().name.CompareTo("LoginScene") == 0)
         {
             check_video();
@@ -304,7 +304,7 @@ public class GameMain : MonoBehaviour {
         {
             StartCoroutine(LoadLoginScene());
         }
-        isz = true;
+        isStarted = true;
     }
 
     void OnInit()
@@ -448,7 +448,7 @@ public class GameMain : MonoBehaviour {
 
     void Update()
     {
-        KeyboardEven();
+        KeyboardEvent();
 
         // Ends a timed movie once its length has elapsed, or ends the intro video on any tap while
         // its player exists.
@@ -546,7 +546,7 @@ public class GameMain : MonoBehaviour {
         }
     }
 
-    void KeyboardEven()
+    void KeyboardEvent()
     {
         if (UIInput.selection != null)//在输入框输入文字不监听esc回退事件
         {
@@ -597,7 +597,7 @@ public class GameMain : MonoBehaviour {
 
     public static void HttpGetTextCall(string url, httpcallback completeCallback, httpcallback errorCallback, bool showupdate = true)
     {
-        // Needs inst, which exists only after main_loginc has run. Both callbacks are called
+        // Needs inst, which exists only after main_logic has run. Both callbacks are called
         // without null checks, so they must be non-null.
         inst.StartCoroutine(HttpGetText(url, completeCallback, errorCallback, showupdate));
     }
