@@ -164,8 +164,7 @@ public class GameMain : MonoBehaviour {
         // no connection, the box's callback calls main again whichever button is pressed, so
         // startup waits until the network is reachable.
         TDDebug.GetInstance();
-        bool internetok = NetWraper.IsInternetReachable();
-        if (!internetok)
+        if (!NetWraper.IsInternetReachable())
         {
             FileUpdateUI.Instance.ShowBox(Lang.str0003,
             (bool ok) =>
@@ -214,8 +213,7 @@ public class GameMain : MonoBehaviour {
         Resources.UnloadUnusedAssets();
         FileUpdateUI.Instance.movieImage.enabled = false;
 
-        var isplay = ConfigManager.Instance.GetEx("IsPlayVideo");
-        if (isplay == null)
+        if (ConfigManager.Instance.GetEx("IsPlayVideo") == null)
             ConfigManager.Instance.SetEx("IsPlayVideo", "0");
         OnInit();
     }
